@@ -1,0 +1,14 @@
+using System.Security.Cryptography;
+
+namespace Dravario.Security
+{
+    internal class Cryptolib
+    {
+        public Cryptolib()
+        {
+
+        }
+
+
+    }
+}
