@@ -5,10 +5,8 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 using DravaRio.Logging;
-using Dravario.Service;
 using System.Resources;
 using System.ServiceModel;
-using Dravario.OperationWCF;
 using System.ServiceProcess;
 
 namespace Dravario
@@ -131,7 +129,7 @@ namespace Dravario
             dm.dmPelsHeight = height;
             dm.dmDisplayFrequency = displayFrequency;
             dm.dmBitsPerPel = bitsPerPel;
-            dm.dmFields = DM.PELSWIDTH | DM.PELSHEIGHT | DM.DISPLAYFREQUENCY;
+            dm.dmFields = DM.PELSWIDTH | DM.PELSHEIGHT | DM.DISPLAYFREQUENCY | DM.BITSPERPEL;
             // With CDS_TEST the mode is checked but the screen is not changed. If this returns
             // anything but DISP_CHANGE_SUCCESSFUL, nothing is applied and the method returns
             // false.

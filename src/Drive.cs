@@ -17,6 +17,16 @@ namespace Dravario
         NeedReboot = 4
     }
 
+    /// <summary>
+    /// The Win32 DRIVE_* numbers; VirtualHardware's JSON keeps the number.
+    /// </summary>
+    public enum VirtualDriverType
+    {
+        DRIVE_FIXED = 3,
+        DRIVE_CDROM = 5,
+        DRIVE_RAMDISK = 6
+    }
+
     public enum VirtualDiskState
     {
         STATE_DISABLE = 0,

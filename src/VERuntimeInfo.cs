@@ -70,7 +70,7 @@ namespace Dravario
         {
             // "D" gives the hyphenated Guid form, so the name is the 36-character Guid followed
             // directly by the user name, with no separator.
-            return VEGuid.ToString("D") + Environment.UserName;
+            return VEGuid.ToString("D") + System.Environment.UserName;
         }
 
         /// <summary>

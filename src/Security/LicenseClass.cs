@@ -108,7 +108,7 @@ namespace Dravario.Security
                     ai.Type = config.Type;
                     ai.SerialNum = RegCode;
                     ai.Description = config.Desc;
-                    IPAddress[] addressList = Dns.GetHostAddresses(Environment.UserDomainName);
+                    IPAddress[] addressList = Dns.GetHostAddresses(System.Environment.UserDomainName);
                     foreach (IPAddress ip in addressList)
                     {
                         if (ip.AddressFamily == AddressFamily.InterNetwork)
@@ -116,7 +116,7 @@ namespace Dravario.Security
                             ai.ActivateIP = ip.ToString();
                         }
                     }
-                    ai.ActivateOS = Environment.OSVersion.VersionString;
+                    ai.ActivateOS = System.Environment.OSVersion.VersionString;
                     _ReturnInfomation = ls.Activate(ai);
 
                 //激活后传回来的license，需要解密，验证，存入到sdw中。
@@ -262,11 +262,11 @@ namespace Dravario.Security
                 case "supportos":
                     {
                         int typeis = Convert.ToInt32(config.Config.Supportos);
-                        if (typeis == 0 && Environment.OSVersion.Version.Major != 6)
+                        if (typeis == 0 && System.Environment.OSVersion.Version.Major != 6)
                         {
                             brtnval = false;
                         }
-                        else if (typeis == 1 && Environment.OSVersion.Version.Major != 5)
+                        else if (typeis == 1 && System.Environment.OSVersion.Version.Major != 5)
                         {
                             brtnval = false;
                         }
@@ -341,10 +341,10 @@ namespace Dravario.Security
 
         public Stream DecryptTemplate(string inPath)
         {
-            string mTemp = Environment.GetEnvironmentVariable("TEMP");
+            string mTemp = System.Environment.GetEnvironmentVariable("TEMP");
             if (mTemp == null)
             {
-                mTemp = Path.Combine(Path.GetDirectoryName(Environment.SystemDirectory), "TEMP");
+                mTemp = Path.Combine(Path.GetDirectoryName(System.Environment.SystemDirectory), "TEMP");
             }
 
             if (!Directory.Exists(mTemp))

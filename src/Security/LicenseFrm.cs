@@ -93,7 +93,7 @@ namespace Dravario.Security
 
             if (workDir == null || workDir == "")
             {
-                workDir = Environment.CurrentDirectory;
+                workDir = System.Environment.CurrentDirectory;
             }
 
             if (!Directory.Exists(workDir))
@@ -103,9 +103,9 @@ namespace Dravario.Security
 
             string procTemp = Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "VosLocalPro.exe");
 
-            string RunSuperFile = Path.Combine(Environment.CurrentDirectory, "RunProcess.exe");
+            string RunSuperFile = Path.Combine(System.Environment.CurrentDirectory, "RunProcess.exe");
 
-            Environment.SetEnvironmentVariable("RunProcess", strArgs);
+            System.Environment.SetEnvironmentVariable("RunProcess", strArgs);
 
             Process process = DesktopManager.CreateProcess(procTemp + " " + RunSuperFile, DesktopName, true);
 
@@ -113,7 +113,7 @@ namespace Dravario.Security
 
             process.Close();
 
-            Environment.SetEnvironmentVariable("RunProcess", null); //清理环境变量
+            System.Environment.SetEnvironmentVariable("RunProcess", null); //清理环境变量
         }
 
         private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
