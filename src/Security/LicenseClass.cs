@@ -543,9 +543,9 @@ namespace Dravario.Security
                 + "</type><desc>" + config.Desc
                 + "</desc><version>" + config.Version
                 + "</version><regist>" + config.Regist.ToString()
-                + "</regist><site>" + config.State
-                + "</site><encode>" + config.Cyph
-                + "</encode></root>";
+                + "</regist><state>" + config.State
+                + "</state><cyph>" + config.Cyph
+                + "</cyph></root>";
 
             //以下实现加密过程
             BigInteger priKey1 = new BigInteger("RSA_PRIVATE_EXPONENT_PLACEHOLDER", 10);
