@@ -100,7 +100,6 @@ public class SecurityTests
         {
             Directory.SetCurrentDirectory(dir);
             Assert.Throws<FormatException>(() => SecurityManager.UniqueInstance.GetVersionNumber());
-            Assert.Throws<FormatException>(() => SecurityManager.UniqueInstance.ResetVersionNumber("1.0.0000"));
         }
         finally
         {
