@@ -98,9 +98,8 @@ namespace Dravario
                 // code rather than an exception.
                 RetVal = ChangeDisplaySettings(ref dm, 0);
                 m_logger.Debug(string.Format("ChangeDisplaySettings  LastError = {0}", GetLastError()));
-                // ret is true whenever the call returns without throwing. The DISP_CHANGE code in
-                // RetVal is only written to the log.
-                ret = true;
+                // ret is true only when the DISP_CHANGE code says the mode was applied.
+                ret = RetVal == DisplaySetting.DISP_CHANGE_SUCCESSFUL;
             }
             catch (Exception ex)
             {
@@ -136,10 +135,10 @@ namespace Dravario
             RetVal = ChangeDisplaySettings(ref dm, DisplaySetting.CDS_TEST);
             if (RetVal == DisplaySetting.DISP_CHANGE_SUCCESSFUL)
             {
-                // The real switch runs only after the test has passed. Its own return code is not
-                // checked, so ret reflects the test result.
+                // The real switch runs only after the test has passed, and ret reflects its own
+                // return code.
                 RetVal = ChangeDisplaySettings(ref dm, 0);
-                ret = true;
+                ret = RetVal == DisplaySetting.DISP_CHANGE_SUCCESSFUL;
             }
 
             return ret;
@@ -172,7 +171,7 @@ namespace Dravario
                 m_logger.Debug(string.Format("ChangeDisplaySettings  LastError = {0}", GetLastError()));
                 RetVal = ChangeDisplaySettings(ref dm, 0);
                 m_logger.Debug(string.Format("ChangeDisplaySettings  LastError = {0}", GetLastError()));
-                ret = true;
+                ret = RetVal == DisplaySetting.DISP_CHANGE_SUCCESSFUL;
             }
             catch (Exception ex)
             {

@@ -279,7 +279,7 @@ namespace Dravario
 	        string mainVer = ver.Substring(21, 3);
 	        string spVer   = ver.Substring(30);
 
-	        if (mainVer != "5.1")
+	        if (mainVer != "5.1" || (spVer != "Service Pack 2" && spVer != "Service Pack 3"))
             {
 		        log.Debug("仅支持5.1版本即XP中的SP2和SP3版");
                 return false;
@@ -541,6 +541,8 @@ namespace Dravario
                     {
                         driveList.Add(DriveLetter);
                         driveType.Add((DRIVE_TYPE)iType);
+                        // Emptied first, so a failed query leaves no earlier drive's format behind.
+                        SerialBuf.Length = 0;
                         Kernel.GetVolumeInformation(DriveLetter + ":\\", NameBuf, NameBuf.Capacity, ref tmp1, ref tmp2, ref tmp3, SerialBuf, SerialBuf.Capacity);
                         driveLabel.Add(SerialBuf.ToString());
                     }

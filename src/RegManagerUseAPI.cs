@@ -86,11 +86,11 @@ namespace Dravario
         public static extern int RegCloseKey(UIntPtr hKey);
 
         [DllImport("advapi32")]
-        public static extern int RegCreateKey(UIntPtr hKey, String lpSubKey, ref int phkResult);
+        public static extern int RegCreateKey(UIntPtr hKey, String lpSubKey, ref UIntPtr phkResult);
 
         [DllImport("advapi32")]
         public static extern int RegCreateKeyEx(UIntPtr hkey, string subkey, int Reserved, String lpClass, int
-                   dwOptions, int samDesired, IntPtr lpSecurityAttributes, ref int phkResult, ref int lpdwDisposition);
+                   dwOptions, int samDesired, IntPtr lpSecurityAttributes, ref UIntPtr phkResult, ref int lpdwDisposition);
 
         [DllImport("advapi32")]
         public static extern int RegLoadKey(UIntPtr hKey, String lpSubKey, String lpFile);
@@ -118,20 +118,23 @@ namespace Dravario
         [DllImport("ntdll.dll")]
         public static extern uint NtDeleteKey(UIntPtr key);
 
+        [DllImport("ntdll.dll")]
+        public static extern int RtlNtStatusToDosError(uint status);
+
         [DllImport("advapi32")]
-        public static extern int RegOpenKey(UIntPtr hKey, String lpSubKey, ref int phkResult);
+        public static extern int RegOpenKey(UIntPtr hKey, String lpSubKey, ref UIntPtr phkResult);
 
 
         [DllImport("advapi32")]
         public static extern int RegOpenKeyEx(UIntPtr hKey, String lpSubKey, int ulOptions, int samDesired, ref
-                int phkResult);
+                UIntPtr phkResult);
 
         [DllImport("advapi32")]
         public static extern int RegEnumKey(UIntPtr hKey, int dwIndex, StringBuilder lpName, int cbName);
 
         [DllImport("advapi32")]
-        public static extern int RegEnumValue(UIntPtr hKey, int dwIndex, String lpValueName, ref int lpcbValueName,
-        ref int lpReserved, ref int lpType, byte lpData, ref int lpcbData);
+        public static extern int RegEnumValue(UIntPtr hKey, int dwIndex, StringBuilder lpValueName, ref int lpcbValueName,
+        ref int lpReserved, ref int lpType, byte[] lpData, ref int lpcbData);
 
         [DllImport("advapi32")]
         public static extern int RegDeleteKey(UIntPtr hkey, string lpsubkey);
@@ -147,32 +150,40 @@ namespace Dravario
         /// <summary>
         /// REG_OPTION_OPEN_LINK opens the link key itself rather than its target, so only the link
         /// is removed. RegCreateKeyEx creates the key if it is absent, and that new key is then
-        /// deleted.
+        /// deleted. The result is a Win32 error code, where 0 means success.
         /// </summary>
         public static int DeleteRegLink(string subKey)
         {
             int disposition = 0;
-            int hkResult = 0;
-            RegCreateKeyEx(HKEY_USERS, subKey, 0, null,
+            UIntPtr hkResult = UIntPtr.Zero;
+            int ret = RegCreateKeyEx(HKEY_USERS, subKey, 0, null,
                 REG_OPTION_OPEN_LINK, KEY_ALL_ACCESS,
                 IntPtr.Zero, ref hkResult, ref disposition);
+            if (ret != 0)
+            {
+                return ret;
+            }
             // The delete acts on the open handle, so it must come before RegCloseKey.
-            NtDeleteKey((UIntPtr)hkResult);
-            RegCloseKey((UIntPtr)hkResult);
-            return GetLastError();
+            uint status = NtDeleteKey(hkResult);
+            RegCloseKey(hkResult);
+            return RtlNtStatusToDosError(status);
         }
 
 
         public static int DeleteRegLink(UIntPtr hkRoot, string subKey)
         {
             int disposition = 0;
-            int hkResult = 0;
-            RegCreateKeyEx(hkRoot, subKey, 0, null,
+            UIntPtr hkResult = UIntPtr.Zero;
+            int ret = RegCreateKeyEx(hkRoot, subKey, 0, null,
                 REG_OPTION_OPEN_LINK, KEY_ALL_ACCESS,
                 IntPtr.Zero, ref hkResult, ref disposition);
-            NtDeleteKey((UIntPtr)hkResult);
-            RegCloseKey((UIntPtr)hkResult);
-            return GetLastError();
+            if (ret != 0)
+            {
+                return ret;
+            }
+            uint status = NtDeleteKey(hkResult);
+            RegCloseKey(hkResult);
+            return RtlNtStatusToDosError(status);
         }
 
         /// <summary>

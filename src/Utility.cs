@@ -79,6 +79,9 @@ namespace Dravario
             IntPtr lpOverlapped
             );
 
+        [DllImport("kernel32", EntryPoint = "CloseHandle")]
+        public static extern int CloseHandle(IntPtr hObject);
+
 
         public static Process CreateProcess(string commandline, string arguments, string workDirectory, bool Hide)
         {
@@ -314,10 +317,11 @@ namespace Dravario
                     dir_name_list.Add(di.FullName);
             }
             // Children are listed before their subtrees are walked. Directories named "share" (any
-            // case) are still listed but never descended into.
+            // case) and junctions are still listed but never descended into, so the walk stays
+            // inside the tree.
             foreach (DirectoryInfo di in dirs)
             {
-                if (di.Name.ToLower() != "share")
+                if (di.Name.ToLower() != "share" && (di.Attributes & FileAttributes.ReparsePoint) == 0)
                     get_all_dirs(di, ref dir_name_list,attr);
             }
         }
@@ -870,6 +874,7 @@ namespace Dravario
 
                 case VirtualImageFileType.IMAGE_IMG:
                 case VirtualImageFileType.IMAGE_IMDISK:
+                case VirtualImageFileType.IMAGE_VHD:
                 case VirtualImageFileType.IMAGE_SWVD:
                     RetType = Resource.GetString("imdisk_Type_HardDisk");
                     break;
@@ -1339,7 +1344,7 @@ namespace Dravario
                             break;
                         }
                     }
-                    if (new_TB_IsExist == false)
+                    if (new_TB_IsExist == false && !listLocalDriverLetters.Contains(s))
                     {
                         RetDriverLetter = s;
                     }
@@ -1405,6 +1410,8 @@ namespace Dravario
                 PartitionNumber = deviceNumber.PartitionNumber;
             }
 
+            Marshal.FreeHGlobal(buffer);
+            CloseHandle((IntPtr)hFile);
             return 0;
         }
 

@@ -25,7 +25,8 @@ public class SecurityTests
     public void RsaRoundTripsUtf8()
     {
         RSAKEY key = RSA.GenKey();
-        string text = "许可证 licence";
+        // Longer than one block in bytes, though not in chars.
+        string text = string.Concat(System.Linq.Enumerable.Repeat("许可证 licence ", 20));
 
         string cipher = RSA.Encrypt(text, new RSAPrivateKEY(key.D, key.Modulus), "UTF8");
 
@@ -64,6 +65,9 @@ public class SecurityTests
 
         Assert.NotEqual("serial 12345", cipher);
         Assert.Equal("serial 12345", DES.DESDecrypt(cipher, "12345678", "87654321"));
+        // The cipher of this one holds a lone UTF-16 surrogate.
+        Assert.Equal("serial 12343", DES.DESDecrypt(DES.DESEncrypt("serial 12343", "12345678", "87654321"), "12345678", "87654321"));
+        Assert.Equal("line one\nline two", DES.DESDecrypt(DES.DESEncrypt("line one\nline two", "12345678", "87654321"), "12345678", "87654321"));
     }
 
     [Fact]

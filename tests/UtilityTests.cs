@@ -22,6 +22,7 @@ public class UtilityTests
         Directory.CreateDirectory(Path.Combine(ve, "plain"));
         Assert.Equal(0, Utility.CreateJunction(Path.Combine(ve, "link"), Path.Combine(targets, "one")));
         Assert.Equal(0, Utility.CreateJunction(Path.Combine(ve, "plain", "nested"), Path.Combine(targets, "two")));
+        Assert.Equal(0, Utility.CreateJunction(Path.Combine(targets, "one", "outside"), Path.Combine(targets, "two")));
         Assert.True(Directory.Exists(Path.Combine(ve, "plain", "nested")));
 
         Assert.Equal(0, Utility.ClearAllJunctions(ve));
@@ -31,6 +32,7 @@ public class UtilityTests
         Assert.True(Directory.Exists(Path.Combine(ve, "plain")));
         Assert.True(Directory.Exists(Path.Combine(targets, "one")));
         Assert.True(Directory.Exists(Path.Combine(targets, "two")));
+        Assert.True(Directory.Exists(Path.Combine(targets, "one", "outside")));
         Assert.Equal(-1, Utility.ClearAllJunctions(Path.Combine(ve, "missing")));
     }
 

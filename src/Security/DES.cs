@@ -33,7 +33,11 @@ namespace Dravario.Security
             byte[] byt = objMemStrm.ToArray();
             objMemStrm.Close();
 
-            return System.Text.Encoding.Unicode.GetString(byt);
+            // Each byte pair becomes one char as it is; decoding as UTF-16 would replace a lone
+            // surrogate and lose the cipher.
+            char[] chars = new char[byt.Length / 2];
+            System.Buffer.BlockCopy(byt, 0, chars, 0, byt.Length);
+            return new string(chars);
         }
 
         /// <summary>
@@ -47,18 +51,24 @@ namespace Dravario.Security
         {
             byte[] byKey = System.Text.Encoding.ASCII.GetBytes(strDESKey);
             byte[] byIV = System.Text.Encoding.ASCII.GetBytes(strDESIV);
-            byte[] cipherText = System.Text.Encoding.Unicode.GetBytes(strCipher);
+            byte[] cipherText = new byte[strCipher.Length * 2];
+            System.Buffer.BlockCopy(strCipher.ToCharArray(), 0, cipherText, 0, cipherText.Length);
 
             DESCryptoServiceProvider objDes = new DESCryptoServiceProvider();
             MemoryStream objMemStrm = new MemoryStream(cipherText);
             CryptoStream objCryStrm = new CryptoStream(objMemStrm, objDes.CreateDecryptor(byKey, byIV), CryptoStreamMode.Read);
             StreamReader objSrDecrypt = new StreamReader(objCryStrm);
 
-            string strPlainTex = objSrDecrypt.ReadLine();
+            string strPlainTex = objSrDecrypt.ReadToEnd();
             objSrDecrypt.Close();
             objCryStrm.Close();
             objMemStrm.Close();
 
+            // Only the line end that WriteLine added is taken off; the text's own lines stay.
+            if (strPlainTex.EndsWith(System.Environment.NewLine))
+            {
+                strPlainTex = strPlainTex.Substring(0, strPlainTex.Length - System.Environment.NewLine.Length);
+            }
             return strPlainTex;
         }
     }

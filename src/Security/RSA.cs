@@ -107,22 +107,12 @@ namespace Dravario.Security
         public static string Encrypt(string source, BigInteger D, BigInteger Modulus, string encoding)
         {
             int len = source.Length; //明文长度
-            int num = 0; //总共拆分次数
             int size = 0; //每次加密长度
-            if (len % 128 == 0)
-            {
-                num = len / 128;
-            }
-
-            else
-            {
-                num = len / 128 + 1;
-            }
 
             string sub = "";
             string result = "";
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; len > 0; i++)
             {
                 if (len >= 128)
                 {
@@ -133,24 +123,31 @@ namespace Dravario.Security
                     size = len;
                 }
 
-                sub = source.Substring(i * 128, size);
-
                 byte[] src;
-                if (encoding == "ASCII")
+                do
                 {
-                    ASCIIEncoding asc = new ASCIIEncoding();
-                    src = asc.GetBytes(sub);
-                }
-                else if (encoding == "UTF8")
-                {
-                    UTF8Encoding utf8 = new UTF8Encoding();
-                    src = utf8.GetBytes(sub);
-                }
-                else
-                {
-                    Encoding def = Encoding.Default;
-                    src = def.GetBytes(sub);
-                }
+                    sub = source.Substring(source.Length - len, size);
+                    size--;
+
+                    if (encoding == "ASCII")
+                    {
+                        ASCIIEncoding asc = new ASCIIEncoding();
+                        src = asc.GetBytes(sub);
+                    }
+                    else if (encoding == "UTF8")
+                    {
+                        UTF8Encoding utf8 = new UTF8Encoding();
+                        src = utf8.GetBytes(sub);
+                    }
+                    else
+                    {
+                        Encoding def = Encoding.Default;
+                        src = def.GetBytes(sub);
+                    }
+                    // The number must stay below the 1024-bit modulus: 128 bytes at most, the first
+                    // under 0x80, and no char split in two. Multi-byte text takes fewer chars a block.
+                } while (src.Length > 128 || (src.Length == 128 && src[0] > 0x7F)
+                    || (sub.Length < len && char.IsHighSurrogate(sub[sub.Length - 1])));
                 BigInteger num1 = new BigInteger(src);
 
                 BigInteger num3 = new BigInteger();
@@ -170,7 +167,7 @@ namespace Dravario.Security
                 {
                     result = result + newsrc;
                 }
-                len = len - size;
+                len = len - sub.Length;
             } //负责已解密的数据总长度（128*k+len）=总长度
 
             return result;
