@@ -82,7 +82,7 @@ namespace Dravario
         Environment()
         {
             log.Debug("Environment.ctor()");
-            string sourcePath = System.Environment.CurrentDirectory;;
+            string sourcePath = System.Environment.CurrentDirectory;
             // Assumes the path starts with a drive root, e.g. "D:\Tools\Dravario" gives "D:\" and
             // "Tools\Dravario".
             _DravarioDirectory = sourcePath.Substring(0, 3);
@@ -513,23 +513,23 @@ namespace Dravario
         public void get_drive_info(ref Dictionary<string, Label_Info> DriveInfo)
         {
             List<string> driveList = new List<string>(32);
-            List<string> driveLabel = new List<string>(32);
+            List<string> driveFormat = new List<string>(32);
             List<DRIVE_TYPE> driveType = new List<DRIVE_TYPE>(32);
 
             int iType;
-            int iPhyDrv = Kernel.GetLogicalDrives();
+            int driveMask = Kernel.GetLogicalDrives();
             ASCIIEncoding asciiEncoding = new ASCIIEncoding();
             byte[] asciiBytes = {65};
             StringBuilder NameBuf= new StringBuilder(64);            
-            StringBuilder SerialBuf = new StringBuilder(64);
-            int tmp1=0,tmp2=0,tmp3=0;
+            StringBuilder FileSystemBuf = new StringBuilder(64);
+            int volSN=0,maxNameLen=0,sysFlag=0;
 
             Label_Info info = new Label_Info();
             // Bit x of the GetLogicalDrives mask is the letter 'A'+x, e.g. a mask of 0x1C gives C,
             // D and E; starting at 2 skips A: and B:.
             for (int x = 2; x < 32; x++)
             {
-                if ((iPhyDrv & (1 << x)) != 0)
+                if ((driveMask & (1 << x)) != 0)
                 {
                     asciiBytes[0] = (byte)(65 + x);                    
                     string DriveLetter = asciiEncoding.GetString(asciiBytes);
@@ -542,9 +542,9 @@ namespace Dravario
                         driveList.Add(DriveLetter);
                         driveType.Add((DRIVE_TYPE)iType);
                         // Emptied first, so a failed query leaves no earlier drive's format behind.
-                        SerialBuf.Length = 0;
-                        Kernel.GetVolumeInformation(DriveLetter + ":\\", NameBuf, NameBuf.Capacity, ref tmp1, ref tmp2, ref tmp3, SerialBuf, SerialBuf.Capacity);
-                        driveLabel.Add(SerialBuf.ToString());
+                        FileSystemBuf.Length = 0;
+                        Kernel.GetVolumeInformation(DriveLetter + ":\\", NameBuf, NameBuf.Capacity, ref volSN, ref maxNameLen, ref sysFlag, FileSystemBuf, FileSystemBuf.Capacity);
+                        driveFormat.Add(FileSystemBuf.ToString());
                     }
                 }
             }
@@ -553,7 +553,7 @@ namespace Dravario
             for (int i = 0; i < driveList.Count; i++)
             {
                 info.DriveType = driveType[i];
-                info.Format = driveLabel[i];
+                info.Format = driveFormat[i];
                 // Dictionary.Add throws on a duplicate key, so the dictionary passed in must not
                 // already hold these drives.
                 DriveInfo.Add(driveList[i], info);
