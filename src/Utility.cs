@@ -1598,16 +1598,16 @@ namespace Dravario
 
         public static void GetLogicalDrivesInfo(ref Dictionary<string, Label_Info> DriveInfo)
         {
-            int N = Kernel.GetLogicalDrives();
+            int drive_mask = Kernel.GetLogicalDrives();
             ASCIIEncoding asciiEncoding = new ASCIIEncoding();
             byte[] myByte = new byte[] { 65 };//'A'
             // Starts at bit 2, so A: and B: are never reported even when present. Bit i maps to
             // letter 'A'+i. For example, a mask of 0x1C (bits 2, 3 and 4) yields C, D and E.
             for (int i = 2; i < 32; i++)
             {
-                if ((N & (1 << i)) != 0)
+                if ((drive_mask & (1 << i)) != 0)
                 {
-                    StringBuilder drive_letter = new StringBuilder(64);
+                    StringBuilder volume_label = new StringBuilder(64);
                     StringBuilder file_system = new StringBuilder(64);
 
                     int component_length = 0;
@@ -1616,31 +1616,31 @@ namespace Dravario
 
                     myByte[0] = (byte)(65 + i);
                     //获取磁盘号
-                    string drive_num = asciiEncoding.GetString(myByte);
+                    string drive_letter = asciiEncoding.GetString(myByte);
                     //获取磁盘类型
-                    int iType = Kernel.GetDriveType(drive_num + ":\\");
+                    int iType = Kernel.GetDriveType(drive_letter + ":\\");
 
                     //获取磁盘的文件系统，卷标,path比如"D:\\"
-                    Kernel.GetVolumeInformation(drive_num + ":\\", drive_letter, drive_letter.Capacity, ref dwVolumeSerialNumber, ref component_length, ref file_system_flags, file_system, file_system.Capacity);
-                    Label_Info tmp = new Label_Info();
-                    tmp.DriveType = (DRIVE_TYPE)iType;
-                    tmp.Format = file_system.ToString();
-                    tmp.Label = drive_letter.ToString();
+                    Kernel.GetVolumeInformation(drive_letter + ":\\", volume_label, volume_label.Capacity, ref dwVolumeSerialNumber, ref component_length, ref file_system_flags, file_system, file_system.Capacity);
+                    Label_Info info = new Label_Info();
+                    info.DriveType = (DRIVE_TYPE)iType;
+                    info.Format = file_system.ToString();
+                    info.Label = volume_label.ToString();
                     // Keys are single upper-case letters without a colon. Calling with a
                     // dictionary that already holds one of these letters throws on Add.
-                    DriveInfo.Add(drive_num, tmp);
+                    DriveInfo.Add(drive_letter, info);
                 }
 
             }
 
             log.Debug("------------------------------------------------");
-            foreach (string drive_num in DriveInfo.Keys)
+            foreach (string drive_letter in DriveInfo.Keys)
             {
                 log.Debug(string.Format("  {0}    {1}        {2}    {3}",
-                drive_num,
-                DriveInfo[drive_num].DriveType.ToString(),
-                DriveInfo[drive_num].Format,
-                DriveInfo[drive_num].Label));
+                drive_letter,
+                DriveInfo[drive_letter].DriveType.ToString(),
+                DriveInfo[drive_letter].Format,
+                DriveInfo[drive_letter].Label));
             }
             log.Debug("------------------------------------------------");
         }
