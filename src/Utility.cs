@@ -140,14 +140,11 @@ namespace Dravario
         {
             try
             {
-                string CurPath = System.Environment.CurrentDirectory;
                 string IniName = @"processname.ini";
                 string IniPath = System.IO.Path.Combine(DravaRioDir.GetDravaRioDir("vos"), IniName);
                 string section = "[boot]";
-                string key1 = "";
+                string key1 = "param=" + System.IO.Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "CloseVE.exe");
                 string key2 = "";
-                key1 = "param=" + System.IO.Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "CloseVE.exe");
-                key2 = "";
                 string[] SetIni = { section, key1, key2 };
                 // The file is written in UTF-16 with three lines: the section header, the param
                 // key and an empty line.
@@ -187,11 +184,11 @@ namespace Dravario
         {
             // http://stackoverflow.com/questions/1163761/capture-screenshot-of-active-window-or-desktop-programmatically-with-c
             Rectangle bounds = Screen.PrimaryScreen.Bounds;
-            using (Bitmap bitmap = new Bitmap(bounds.Width, Screen.PrimaryScreen.Bounds.Height))
+            using (Bitmap bitmap = new Bitmap(bounds.Width, bounds.Height))
             {
                 using (Graphics g = Graphics.FromImage(bitmap))
                 {
-                    g.CopyFromScreen(0, 0, 0, 0, new Size(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height));
+                    g.CopyFromScreen(0, 0, 0, 0, bounds.Size);
                 }
                 // Scales to exactly width×height without keeping the aspect ratio. Only the
                 // primary screen is captured.
@@ -366,7 +363,7 @@ namespace Dravario
             Point point = new Point();
             Rectangle rectFull = SystemInformation.VirtualScreen;
             point.X = rectFull.Width;
-            point.Y = SystemInformation.VirtualScreen.Height;
+            point.Y = rectFull.Height;
             return point;
         }
 
@@ -376,7 +373,7 @@ namespace Dravario
             // The virtual screen spans all monitors. For example, 1920×1080 gives 1.78 (wide),
             // 1280×1024 gives 1.25 (not wide), and two 1280×1024 screens side by side give 2.5
             // (wide).
-            float nAspectRatio = (float)point.X / (float)point.Y;
+            float nAspectRatio = (float)point.X / point.Y;
             if (nAspectRatio > 1.5)
             {
                 return true;
@@ -448,7 +445,7 @@ namespace Dravario
 
             // /T ends each matched process together with its child processes, and /F forces
             // termination.
-            string args = string.Format(@"/F /T /IM conime.exe /IM ctfmon.exe", new object[0]);
+            string args = "/F /T /IM conime.exe /IM ctfmon.exe";
 
             Process proc = CreateProcess(taskkill_path, args, null, true);
             // Waits at most 2 s; taskkill may still be running when its handle is closed.
@@ -689,11 +686,10 @@ namespace Dravario
                 log.Error("work directory is not exists!");
             }
 
-            string Var = "";
             // Builds the arguments for the helper: the quoted program and its arguments, then the
             // hide flag, the work directory and "false", separated by semicolons. For example:
             // "C:\a.exe" "x";True;C:\w;false.
-            Var = string.Format(@"""{0:S}"" ""{1:S}"";{2:S};{3:S};false", 
+            string Var = string.Format(@"""{0:S}"" ""{1:S}"";{2:S};{3:S};false", 
                 ProcessName,
                 args,
                 isHide.ToString(),
@@ -726,10 +722,9 @@ namespace Dravario
                 log.Error("work directory is not exists!");
             }
 
-            string Var = "";
             // This overload passes no argument field: program;hide;workdir;false, with the program
             // path unquoted.
-            Var = string.Format("{0:S};{1:S};{2:S};false", ProcessName, isHide.ToString(), workDir);
+            string Var = string.Format("{0:S};{1:S};{2:S};false", ProcessName, isHide.ToString(), workDir);
 
             string vosdeamon = System.IO.Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "VosLocalPro.exe");
             string runprocess = System.IO.Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");
@@ -758,10 +753,9 @@ namespace Dravario
                 log.Error("work directory is not exists!");
             }
 
-            string Var = "";
             // The process is always hidden. No wait is made, and true is returned regardless of
             // outcome.
-            Var = string.Format("{0:S};{1:S};{2:S};{3:S}", ProcessName, true.ToString(), workDir, "false");
+            string Var = string.Format("{0:S};{1:S};{2:S};{3:S}", ProcessName, true.ToString(), workDir, "false");
 
             string vosdeamon = System.IO.Path.Combine(DravaRioDir.GetDravaRioDir("vos"), "VosLocalPro.exe");
             string runprocess = System.IO.Path.Combine(DravaRioDir.GetDravaRioDir("bin"), "RunProcess.exe");
