@@ -38,12 +38,12 @@ namespace Dravario
         /// <summary>
         /// 分辨率结构
         /// </summary>
-        /// <param name="x">高</param>
-        /// <param name="y">宽</param>
-        public Resolution(int x, int y)
+        /// <param name="height">高</param>
+        /// <param name="width">宽</param>
+        public Resolution(int height, int width)
         {
-            _Height = x;
-            _Width = y;
+            _Height = height;
+            _Width = width;
         }
     }
     /// <summary>
