@@ -89,8 +89,6 @@ namespace Dravario.Security
 
         public void RunProcessByNoVOS(string DesktopName, string ProcessName, string args, string workDir)
         {
-            DravaRio.Logging.Logger log = new DravaRio.Logging.Logger();
-
             if (workDir == null || workDir == "")
             {
                 workDir = System.Environment.CurrentDirectory;
@@ -116,7 +114,7 @@ namespace Dravario.Security
             System.Environment.SetEnvironmentVariable("RunProcess", null); //清理环境变量
         }
 
-        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void linklbl_website_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             string url = this.linklbl_website.Text;
             RunProcessByNoVOS("Default", @"C:\Program Files\Internet Explorer\iexplore.exe",
@@ -226,7 +224,7 @@ namespace Dravario.Security
             this.linklbl_website.Name = "linklbl_website";
             this.linklbl_website.TabStop = true;
             this.linklbl_website.UseCompatibleTextRendering = true;
-            this.linklbl_website.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.linklbl_website.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linklbl_website_LinkClicked);
             // 
             // LicenseFrm
             // 
