@@ -10,11 +10,6 @@ namespace Dravario.Security
     {
         private readonly System.Numerics.BigInteger value;
 
-        public BigInteger()
-        {
-            value = System.Numerics.BigInteger.Zero;
-        }
-
         private BigInteger(System.Numerics.BigInteger value)
         {
             this.value = value;

@@ -71,12 +71,11 @@ namespace Dravario.Security
 
                 ASCIIEncoding asc = new ASCIIEncoding();
                 byte[] src = asc.GetBytes(sub);
-                BigInteger num1 = new BigInteger(src);
+                BigInteger plain = new BigInteger(src);
 
-                BigInteger num3 = new BigInteger();
-                num3 = num1.modPow(D, Modulus);
+                BigInteger cipher = plain.modPow(D, Modulus);
                 //结果字符串，128字节的明文经过RSA算法执行包括指数运算，取模运算，再把结果数字串转化为十六进制的字符串表示
-                string newsrc = num3.ToHexString(); //转换为16进制
+                string newsrc = cipher.ToHexString(); //转换为16进制
                 if (newsrc.Length != 256)
                 {
                     int j = 256 - newsrc.Length;
@@ -148,12 +147,11 @@ namespace Dravario.Security
                     // under 0x80, and no char split in two. Multi-byte text takes fewer chars a block.
                 } while (src.Length > 128 || (src.Length == 128 && src[0] > 0x7F)
                     || (sub.Length < len && char.IsHighSurrogate(sub[sub.Length - 1])));
-                BigInteger num1 = new BigInteger(src);
+                BigInteger plain = new BigInteger(src);
 
-                BigInteger num3 = new BigInteger();
-                num3 = num1.modPow(D, Modulus);
+                BigInteger cipher = plain.modPow(D, Modulus);
                 //结果字符串，128字节的明文经过RSA算法执行包括指数运算，取模运算，再把结果数字串转化为十六进制的字符串表示
-                string newsrc = num3.ToHexString(); //转换为16进制
+                string newsrc = cipher.ToHexString(); //转换为16进制
                 if (newsrc.Length != 256)
                 {
                     int j = 256 - newsrc.Length;
@@ -234,12 +232,10 @@ namespace Dravario.Security
 
                 sub = source.Substring(i * 256, size);
 
-                BigInteger num1 = new BigInteger(sub, 16); //将十六进制转化成数字串
+                BigInteger cipher = new BigInteger(sub, 16); //将十六进制转化成数字串
 
-                BigInteger num3 = new BigInteger();
-
-                num3 = num1.modPow(Exponent, Modulus);
-                string src = System.Text.Encoding.ASCII.GetString(num3.getBytes());
+                BigInteger plain = cipher.modPow(Exponent, Modulus);
+                string src = System.Text.Encoding.ASCII.GetString(plain.getBytes());
 
                 result = result + src;
                 len = len - size;
@@ -287,23 +283,21 @@ namespace Dravario.Security
 
                 sub = source.Substring(i * 256, size);
 
-                BigInteger num1 = new BigInteger(sub, 16); //将十六进制转化成数字串
+                BigInteger cipher = new BigInteger(sub, 16); //将十六进制转化成数字串
 
-                BigInteger num3 = new BigInteger();
-
-                num3 = num1.modPow(Exponent, Modulus);
+                BigInteger plain = cipher.modPow(Exponent, Modulus);
                 string src;
                 if (encoding == "ASCII")
                 {
-                    src = System.Text.Encoding.ASCII.GetString(num3.getBytes());
+                    src = System.Text.Encoding.ASCII.GetString(plain.getBytes());
                 }
                 else if (encoding == "UTF8")
                 {
-                    src = System.Text.Encoding.UTF8.GetString(num3.getBytes());
+                    src = System.Text.Encoding.UTF8.GetString(plain.getBytes());
                 }
                 else
                 {
-                    src = System.Text.Encoding.Default.GetString(num3.getBytes());
+                    src = System.Text.Encoding.Default.GetString(plain.getBytes());
                 }
 
                 result = result + src;
