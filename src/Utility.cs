@@ -113,8 +113,6 @@ namespace Dravario
 
         public static bool CheckTheWTS()
         {
-            string userName = System.Environment.UserName;
-
             Dravario.Win32.WTS.WTS_SESSION_INFO[] infos = Win32.WTS.SessionEnumeration();
 
             /* the active session not equal console */
